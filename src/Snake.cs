@@ -430,12 +430,14 @@ public class Snake : MonoBehaviour
             lastPart = part.GetComponent<SnakePart>();
             lastPart.SetValue(lastPart.value + value);
             parts.Add(lastPart);
+            if (lastPart.value == 8) lastPart.TurnFull();
             return;
         }
 
         if (lastPart.value + value > 8) {
             int remainder = lastPart.value + value - 8;
             lastPart.SetValue(8);
+            lastPart.TurnFull();
             // The index is taken before Add, so the new part lands one cell past the current tail.
             GridNode g = path[path.Count - 2 - parts.Count];
             GameObject part = Instantiate(partPrefab, new Vector3(
@@ -448,6 +450,7 @@ public class Snake : MonoBehaviour
         else {
             lastPart.SetValue(lastPart.value + value);
         }
+        if (lastPart.value == 8) lastPart.TurnFull();
     }
 
     public void MoveBack(int number) {
