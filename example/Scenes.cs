@@ -101,9 +101,10 @@ public static class Scenes
     /// Then the game runs for one step.
     /// </summary>
     public static void Step(LevelController level, string line) {
-        float[] xy = line.Split(' ', System.StringSplitOptions.RemoveEmptyEntries).Select(v => float.Parse(v, CultureInfo.InvariantCulture)).ToArray();
-        if (xy.Length == 2) {
-            level.snake.InputMove(new InputAction.CallbackContext(new Vector2(xy[0], xy[1])));
+        string[] xy = line.Split((char[])null, System.StringSplitOptions.RemoveEmptyEntries);
+        if (xy.Length == 2 && float.TryParse(xy[0], NumberStyles.Float, CultureInfo.InvariantCulture, out float x)
+            && float.TryParse(xy[1], NumberStyles.Float, CultureInfo.InvariantCulture, out float y)) {
+            level.snake.InputMove(new InputAction.CallbackContext(new Vector2(x, y)));
         }
         Engine.Run(level.timerMax + Engine.frameTime);
     }
