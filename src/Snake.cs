@@ -161,8 +161,7 @@ public class Snake : MonoBehaviour
             lastHeadDirection = headDirection;
             headDirection = currentHeadDirection;
             sprite.transform.eulerAngles = new Vector3(0, 0, (int)headDirection * 90);
-            Vector3 right = sprite.transform.right;
-            if (LevelController.Instance.MovePlayer(right)) {
+            if (LevelController.Instance.MovePlayer(sprite.transform.right)) {
                 animator.SetTrigger("Eat");
             }
 
@@ -278,13 +277,13 @@ public class Snake : MonoBehaviour
 					// Ceil(size / 8) counts circles already started. A wrong piece that would
 					// start a new circle while the current one is partly filled, and that
 					// CheckOldSize accepts, bursts the tail. Otherwise it is spat back.
-					int oldDivBy8 = (int)Mathf.Ceil((float)size / 8f);
+					int oldDivBy8 = (int)Mathf.Ceil(size / 8f);
 					// For missions over 8 both counts get +1 in range. For example, start 0,
 					// mission 12, size 6 gives old 2; newValue 10 gives new 3, so the tail bursts.
 					if (LevelController.Instance.missionController.mission > 8 && (size - LevelController.Instance.missionController.startValue) <= 8) {
 						oldDivBy8 += 1;
 					}
-					int newDivBy8 = (int)Mathf.Ceil((float)newValue / 8f);
+					int newDivBy8 = (int)Mathf.Ceil(newValue / 8f);
 					if (LevelController.Instance.missionController.mission > 8 && (newValue - LevelController.Instance.missionController.startValue) < LevelController.Instance.missionController.mission) {
 						newDivBy8 += 1;
 					}
@@ -310,8 +309,8 @@ public class Snake : MonoBehaviour
 				}
 			} else {
 				if (!isRight) {
-					int oldDivBy8 = (int)Mathf.Ceil((float)size / 8f);
-					int newDivBy8 = (int)Mathf.Ceil((float)newValue / 8f);
+					int oldDivBy8 = (int)Mathf.Ceil(size / 8f);
+					int newDivBy8 = (int)Mathf.Ceil(newValue / 8f);
 					if (newDivBy8 > oldDivBy8 && LevelController.Instance.missionController.CheckOldSize(newValue) && size % 8 != 0) {
 						waiting = true;
 						StartCoroutine(ErrouAMissaoEEstorou(collision.gameObject));
