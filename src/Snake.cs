@@ -57,11 +57,11 @@ public class Snake : MonoBehaviour
 
     public HeadDirection lastHeadDirection;
     public HeadDirection headDirection;
-    HeadDirection currentHeadDirection;
+    HeadDirection nextHeadDirection;
 
     void Start() {
         headDirection = (HeadDirection)Random.Range(0, 4);
-        currentHeadDirection = headDirection;
+        nextHeadDirection = headDirection;
         sprite = transform.GetChild(0).gameObject;
         animator = GetComponent<Animator>();
         sprite.transform.eulerAngles = new Vector3(0, 0, (int)headDirection * 90);
@@ -85,7 +85,7 @@ public class Snake : MonoBehaviour
     }
 
     /// <summary>
-    /// The turn is only stored in currentHeadDirection and applied on the next step. Reversal is
+    /// The turn is only stored in nextHeadDirection and applied on the next step. Reversal is
     /// checked against the direction already applied, so a 180-degree turn is never accepted.
     /// </summary>
     public void InputMove(InputAction.CallbackContext context) {
@@ -97,30 +97,30 @@ public class Snake : MonoBehaviour
         if (Application.platform == RuntimePlatform.Android || Application.platform == RuntimePlatform.IPhonePlayer) {
             if (Mathf.Abs(direction.y) > Mathf.Abs(direction.x)) {
                 if (direction.y > 5 && headDirection != HeadDirection.Down) {
-                    currentHeadDirection = HeadDirection.Up;
+                    nextHeadDirection = HeadDirection.Up;
                 } else if (direction.y < -5 && headDirection != HeadDirection.Up) {
-                    currentHeadDirection = HeadDirection.Down;
+                    nextHeadDirection = HeadDirection.Down;
                 }
             } else if (Mathf.Abs(direction.y) < Mathf.Abs(direction.x)) {
                 if (direction.x > 5 && headDirection != HeadDirection.Left) {
-                    currentHeadDirection = HeadDirection.Right;
+                    nextHeadDirection = HeadDirection.Right;
                 } else if (direction.x < -5 && headDirection != HeadDirection.Right) {
-                    currentHeadDirection = HeadDirection.Left;
+                    nextHeadDirection = HeadDirection.Left;
                 }
             }
         } else {
             // With diagonal input the later checks win, so x overrides y.
             if (direction.y > 0 && headDirection != HeadDirection.Down) {
-                currentHeadDirection = HeadDirection.Up;
+                nextHeadDirection = HeadDirection.Up;
             }
             if (direction.y < 0 && headDirection != HeadDirection.Up) {
-                currentHeadDirection = HeadDirection.Down;
+                nextHeadDirection = HeadDirection.Down;
             }
             if (direction.x > 0 && headDirection != HeadDirection.Left) {
-                currentHeadDirection = HeadDirection.Right;
+                nextHeadDirection = HeadDirection.Right;
             }
             if (direction.x < 0 && headDirection != HeadDirection.Right) {
-                currentHeadDirection = HeadDirection.Left;
+                nextHeadDirection = HeadDirection.Left;
             }
         }
         // Any real input clears waiting, which is what resumes movement after a crash.
@@ -138,12 +138,12 @@ public class Snake : MonoBehaviour
         // queued turn.
         if (goingBack) {
             headDirection = lastHeadDirection;
-            currentHeadDirection = lastHeadDirection;
+            nextHeadDirection = lastHeadDirection;
             sprite.transform.eulerAngles = new Vector3(0, 0, (int)headDirection * 90);
         }
         if (timer < 0 && !goingBack && !waiting && !stopping) {
-            if (currentHeadDirection != headDirection) {
-                switch (currentHeadDirection) {
+            if (nextHeadDirection != headDirection) {
+                switch (nextHeadDirection) {
                     case HeadDirection.Up:
                         LevelController.Instance.soundController.PlayOnce(LevelController.Instance.soundController.snakeUp, 0.5f);
                         break;
@@ -159,7 +159,7 @@ public class Snake : MonoBehaviour
                 }
             }
             lastHeadDirection = headDirection;
-            headDirection = currentHeadDirection;
+            headDirection = nextHeadDirection;
             sprite.transform.eulerAngles = new Vector3(0, 0, (int)headDirection * 90);
             if (LevelController.Instance.MovePlayer(sprite.transform.right)) {
                 animator.SetTrigger("Eat");
@@ -511,7 +511,7 @@ public class Snake : MonoBehaviour
 				break;
 		}
 
-		int temp = lastPart.value;
+		int oldValue = lastPart.value;
 		if (value != 8) {
 			lastPart.SetValue(lastPart.value + value);
 		}
@@ -579,7 +579,7 @@ public class Snake : MonoBehaviour
 		piece.SetActive(true);
 
 		animator.SetTrigger("Spit");
-		lastPart.SetValue(temp);
+		lastPart.SetValue(oldValue);
 		LevelController.Instance.soundController.PlayOnce(LevelController.Instance.soundController.rejectPiece, 0.5f);
 		LevelController.Instance.EatFraction(piece, GetV2BasedOnDirection(headDirection));
 
